@@ -160,7 +160,7 @@ namespace POCPCLauncher
                 {
                     ErrorCode = (int)code,
                     ErrorText = MyExtension.Localize(@"TEXT_SYSTEM_LAUNCHER_ERROR_NOTICE01"),
-                    CustomerCenterUrl = MyExtension.Localize(@"TEXT_SYSTEM_LAUNCHER_CUSTOMER_SERVICE_URL ")
+                    CustomerCenterUrl = MyExtension.Localize(@"TEXT_SYSTEM_LAUNCHER_CUSTOMER_SERVICE_URL")
                 };
                 dialog.ShowDialog();
 
