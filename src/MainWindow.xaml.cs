@@ -102,10 +102,11 @@ namespace POCPCLauncher
             try
             {
                 List<TimerJob> jobs;
+                var now = DateTime.UtcNow;
                 lock (_jobs)
                 {
-                    jobs = _jobs.Where(x => x.Next <= DateTime.UtcNow).ToList();
-                    _jobs.RemoveAll(x => !x.Repeat && x.Next <= DateTime.UtcNow);
+                    jobs = _jobs.Where(x => x.Next <= now).ToList();
+                    _jobs.RemoveAll(x => !x.Repeat && x.Next <= now);
                 }
 
                 jobs.ForEach(x =>
@@ -457,8 +458,6 @@ namespace POCPCLauncher
                     var batch = Utility.GetResourceText(UpdaterBatchFile);
                     File.WriteAllText(UpdaterBatchFile, batch);
 
-                    MyExtension.Update(_localLauncherVersionData, _latestLauncherVersionData);
-                    WriteLauncherVersionData();
                     Process.Start(new ProcessStartInfo(UpdaterBatchFile)
                     {
                         Arguments = GetLauncherExeName(),
@@ -466,6 +465,8 @@ namespace POCPCLauncher
                         UseShellExecute = false,
                         WorkingDirectory = Directory.GetCurrentDirectory()
                     });
+                    MyExtension.Update(_localLauncherVersionData, _latestLauncherVersionData);
+                    File.WriteAllText(LauncherVersionFileName + ".new", Json.Serialize(_localLauncherVersionData));
                 }
             }
             catch (Exception err)

@@ -168,6 +168,7 @@ namespace POCPCLauncher.Tests
             Assert.Equal("1.0.10", local.Version);
             Assert.True(local.AutoLaunch);
             Assert.Contains("\"%~1.new\" \"%~1\"", Utility.GetResourceText("update-launcher.bat"));
+            Assert.Contains("move /y LauncherVersion.json.new LauncherVersion.json", Utility.GetResourceText("update-launcher.bat"));
         }
     }
 }
