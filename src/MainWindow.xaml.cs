@@ -182,7 +182,7 @@ namespace POCPCLauncher
         private void SetFileTestButton(bool enable)
         {
             FileTestButton.IsEnabled = enable;
-            FileTextButtonDisabledImage.Visibility = enable ? Visibility.Hidden : Visibility.Visible;
+            FileTestButtonDisabledImage.Visibility = enable ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void SetAutoLaunchButton()
@@ -323,20 +323,20 @@ namespace POCPCLauncher
                 switch (_mode.Trim().ToLower())
                 {
                     case @"review":
-                        SeverTargetTextBox.Visibility = Visibility.Visible;
-                        SeverTargetTextBox.Text = @"Review";
+                        ServerTargetTextBox.Visibility = Visibility.Visible;
+                        ServerTargetTextBox.Text = @"Review";
                         _versionJsonUrl = _setting.VersionJsonUrlReview;
 						_launcherVersionJsonUrl = _setting.LauncherVersionJsonUrlReview;
 						break;
                     case @"qa":
-                        SeverTargetTextBox.Visibility = Visibility.Visible;
-                        SeverTargetTextBox.Text = @"QA";
+                        ServerTargetTextBox.Visibility = Visibility.Visible;
+                        ServerTargetTextBox.Text = @"QA";
                         _versionJsonUrl = _setting.VersionJsonUrlQA;
 						_launcherVersionJsonUrl = _setting.LauncherVersionJsonUrlQA;
 						break;
                     case @"livebackup":
-                        SeverTargetTextBox.Visibility = Visibility.Visible;
-                        SeverTargetTextBox.Text = @"LiveBackup";
+                        ServerTargetTextBox.Visibility = Visibility.Visible;
+                        ServerTargetTextBox.Text = @"LiveBackup";
                         _versionJsonUrl = _setting.VersionJsonUrlLivebackup;
 						_launcherVersionJsonUrl = _setting.LauncherVersionJsonUrlLivebackup;
 						break;
