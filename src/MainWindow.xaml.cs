@@ -138,7 +138,7 @@ namespace POCPCLauncher
 
         public void HideNotice()
         {
-            NoticeTextBox.Visibility = System.Windows.Visibility.Hidden;
+            NoticeTextBox.Visibility = Visibility.Hidden;
         }
 
         private void ShowNotice(string notice)
@@ -149,8 +149,7 @@ namespace POCPCLauncher
         private void ErrorExit(string notice, TimeSpan? duration = null)
         {
             ShowNotice(notice);
-            Action action = () => Environment.Exit(0);
-            AddJob(action, duration ?? new TimeSpan(0, 0, 0, 3));
+            AddJob(() => Environment.Exit(0), duration ?? new TimeSpan(0, 0, 0, 3));
         }
 
         private void ErrorDialog(LauncherErrorCode code, bool exit = false)
@@ -174,8 +173,8 @@ namespace POCPCLauncher
 
         private void DownloadProgress(long received, long totalBytes)
         {
-            ProgressTextBox.Visibility = System.Windows.Visibility.Visible;
-            ProgressTextBox.Text = $@"{(int)(received * 100 / totalBytes)}%";
+            ProgressTextBox.Visibility = Visibility.Visible;
+            ProgressTextBox.Text = $@"{received * 100 / totalBytes}%";
             ActionProgressBar.Value = received * 100f / totalBytes;
         }
 
@@ -282,7 +281,7 @@ namespace POCPCLauncher
 
                 ActionProgressBar.Maximum = 100d;
                 ActionProgressBar.Minimum = 0d;
-                ProgressTextBox.Visibility = System.Windows.Visibility.Hidden;
+                ProgressTextBox.Visibility = Visibility.Hidden;
 
                 StartTimer();
 
